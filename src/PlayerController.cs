@@ -142,6 +142,8 @@ public class PlayerController : NetworkBehaviour, IHealth
     public void Awake()
     {
         health = new NetworkVariable<float>(maxHealth);
+        // Every weapon type starts with an empty reserve
+        foreach (WeaponScriptableObject.WeaponType type in System.Enum.GetValues(typeof(WeaponScriptableObject.WeaponType))) ammo[type] = 0;
         // Start the player with max energy
         curStamina = maxStamina;
     }
@@ -150,6 +152,8 @@ public class PlayerController : NetworkBehaviour, IHealth
     {
         curGlobalWeaponIndex.OnValueChanged += GlobalWeaponIndexChanged;
         health.OnValueChanged += OnHealthChange;
+        GameManager.instance.players[(int)OwnerClientId] = this;
+        GameManager.instance.playerMatchInfos[(int)OwnerClientId] = new PlayerMatchInfo();
     }
 
     private void Start()
@@ -331,7 +335,7 @@ public class PlayerController : NetworkBehaviour, IHealth
             shootPoint.localPosition = newShootPoint.localPosition;
         }
 
-        if (curGun.isOneHanded)
+        if (GameManager.instance.allWeapons[curGlobalWeaponIndex.Value].isOneHanded)
         {
             leftHandIK.weight = 0;
         }

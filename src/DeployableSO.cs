@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Something the player can place in the world
+public class DeployableSO : ScriptableObject
+{
+    public GameObject prefab;               // Needs a NetworkObject
+}
