@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.Animations.Rigging;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using WeaponType = WeaponScriptableObject.WeaponType;
 
 // What a Unity scene and its prefabs would hold, art as blank placeholders: the host (client 0) with its
 // local player at the origin facing +z, and client 1's player 10 m ahead. Typed commands become input.
@@ -34,7 +35,7 @@ public class Scene
         gameManager.settingsManager = managers.AddComponent<SettingsManager>();
         gameManager.respawnPoints = new[] { new GameObject("RespawnPoint").transform };
         gameManager.respawnPoints[0].position = new Vector3(-20, 0, -20);
-        gameManager.sounds = new[] { "impact_sound", "hit", "headshot", "heal", "dash_whoosh", "kill_player", "slide", "rifle_shot", "launcher_shot", "knife_swing" }
+        gameManager.sounds = new[] { "impact_sound", "hit", "headshot", "heal", "dash_whoosh", "kill_player", "slide", "rifle_shot", "launcher_shot" }
             .Select(soundName => new AudioClip { name = soundName }).ToList();
         gameManager.effects = new List<GameObject> { Effect("impact"), Effect("gold") };
 
@@ -43,16 +44,15 @@ public class Scene
         rocket.AddComponent<Projectile>();
         gameManager.allWeapons = new List<WeaponScriptableObject>
         {
-            new WeaponScriptableObject { name = "rifle", gunPrefab = Model("rifle_model"), weaponType = WeaponScriptableObject.WeaponType.Rifle,
+            new WeaponScriptableObject { name = "rifle", gunPrefab = Model("rifle_model"), weaponType = WeaponType.Rifle,
                 isAutomatic = true, canScope = true, scopeFov = 60, fireRate = 10, range = 100, damage = 2, magazineCount = 30, curMagazineCount = 30,
                 baseSpread = 0.5f, maxSpread = 3, spreadGain = 0.5f, scopedSpreadMultiplier = 0.5f, spreadDecay = 5, spreadLinearFalloff = 1, spreadExponentialFalloff = 1,
                 recoil = 2, recoilSway = 0.5f, recoilDecay = 5, recoilBackOffset = 0.1f, recoilBackTilt = 5, recoilBackwardsTime = 0.05f, recoilForwardsTime = 0.2f, shootSoundID = "rifle_shot" },
-            new WeaponScriptableObject { name = "launcher", gunPrefab = Model("launcher_model"), projectilePrefab = rocket, weaponType = WeaponScriptableObject.WeaponType.Launcher,
-                isProjectile = true, fireRate = 2, windup = 0.1f, range = 100, damage = 5, projectileSpeed = 40, magazineCount = 4, curMagazineCount = 4,
-                baseSpread = 1, maxSpread = 2, spreadGain = 1, scopedSpreadMultiplier = 1, spreadDecay = 5, spreadLinearFalloff = 1, spreadExponentialFalloff = 1,
+            new WeaponScriptableObject { name = "launcher", gunPrefab = Model("launcher_model"), projectilePrefab = rocket, weaponType = WeaponType.Launcher,
+                isProjectile = true, fireRate = 2, windup = 0.1f, damage = 5, projectileSpeed = 40, magazineCount = 4, curMagazineCount = 4, baseSpread = 1, spreadDecay = 5,
                 recoilBackOffset = 0.2f, recoilBackTilt = 10, recoilBackwardsTime = 0.1f, recoilForwardsTime = 0.4f, shootSoundID = "launcher_shot" },
-            new WeaponScriptableObject { name = "knife", gunPrefab = Model("knife_model"), weaponType = WeaponScriptableObject.WeaponType.Melee,
-                isMelee = true, isOneHanded = true, fireRate = 2, baseSpread = 1, spreadDecay = 5, spreadLinearFalloff = 1, spreadExponentialFalloff = 1, shootSoundID = "knife_swing" },
+            new WeaponScriptableObject { name = "knife", gunPrefab = Model("knife_model"), weaponType = WeaponType.Melee,
+                isMelee = true, isOneHanded = true, fireRate = 2, baseSpread = 1, spreadDecay = 5 },
         };
 
         local = Player(0, Vector3.zero, gameManager.allWeapons[0], gameManager.allWeapons[1]);
@@ -194,7 +194,7 @@ public class Scene
         string clients = string.Join(" ", gameManager.playerMatchInfos.Select(p => $"client{p.Key} score {p.Value.score} gold {p.Value.gold}"));
         return FormattableString.Invariant($"t {Time.time:F2} | pos {local.transform.position} forward {local.cameraHolder.forward} {local.curMovementState} | ")
             + FormattableString.Invariant($"health {local.health.Value} stamina {local.curStamina:F1} fov {local.cameraHolder.GetComponentInChildren<Camera>().fieldOfView:F0} | ")
-            + $"{gun?.name} {gun?.curMagazineCount}/{(gun == null ? 0 : local.ammo[gun.weaponType])} | utility {local.utilityItems.Count} deployables {local.deployables.Count} | "
+            + $"{gun.name} {gun.curMagazineCount}/{local.ammo[gun.weaponType]} | utility {local.utilityItems.Count} deployables {local.deployables.Count} | "
             + $"overlay {gameManager.uiManager.overlay.color} | {clients} | target health {target.health.Value} dead {target.isDead}";
     }
 }
