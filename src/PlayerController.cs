@@ -152,6 +152,7 @@ public class PlayerController : NetworkBehaviour, IHealth
     {
         curGlobalWeaponIndex.OnValueChanged += GlobalWeaponIndexChanged;
         health.OnValueChanged += OnHealthChange;
+        // Register the player under its client id
         GameManager.instance.players[(int)OwnerClientId] = this;
         GameManager.instance.playerMatchInfos[(int)OwnerClientId] = new PlayerMatchInfo();
     }
