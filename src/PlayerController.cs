@@ -295,7 +295,7 @@ public class PlayerController : NetworkBehaviour, IHealth
 
         curSpread = Mathf.Lerp(curSpread, baseSpread, Time.deltaTime * curGun.spreadDecay);
         curSpread = Mathf.MoveTowards(curSpread, baseSpread, Time.deltaTime * curGun.spreadLinearFalloff);
-        curSpread = Mathf.MoveTowards(curSpread, baseSpread, Time.deltaTime * (baseSpread / curSpread) * curGun.spreadExponentialFalloff);
+        curSpread = Mathf.MoveTowards(curSpread, baseSpread, Time.deltaTime * (baseSpread == curSpread ? 1 : baseSpread / curSpread) * curGun.spreadExponentialFalloff);
         // Update UI for crosshair
 
 
@@ -315,7 +315,7 @@ public class PlayerController : NetworkBehaviour, IHealth
         }
 
         // Update slide direction
-        SlideParent.transform.rotation = quaternion.LookRotation(dashDirection, Vector3.up);
+        SlideParent.transform.rotation = quaternion.LookRotationSafe(dashDirection, Vector3.up);
 
         // Recoil
         recoilProgress += Time.deltaTime;
@@ -590,6 +590,8 @@ public class PlayerController : NetworkBehaviour, IHealth
 
         if (curGun.curMagazineCount < 0 && !curGun.isMelee)
         {
+            // No round was fired
+            curGun.curMagazineCount++;
             Reload();
             return;
         }
@@ -627,7 +629,7 @@ public class PlayerController : NetworkBehaviour, IHealth
             // Projectile weapons spawn a projectile on the server
             if (curGun.isProjectile)
             {
-                SpawnProjectileServerRPC(shootPoint.position, shootPoint.forward, GameManager.instance.allWeapons.IndexOf(curGun), NetworkManager.Singleton.LocalClientId);
+                SpawnProjectileServerRPC(shootPoint.position, Quaternion.Euler(randomSpreadSphere * curSpread) * shootPoint.forward, GameManager.instance.allWeapons.IndexOf(curGun), NetworkManager.Singleton.LocalClientId);
             }
             else if (Physics.Raycast(cameraHolder.transform.position, forward, out hit, curGun.range, (int)shootLayerMask))
             {
@@ -641,10 +643,10 @@ public class PlayerController : NetworkBehaviour, IHealth
 
                 Debug.Log("Hit " + hit.transform.name);
                 Debug.DrawRay(cameraHolder.position, hit.point - cameraHolder.position, Color.red, 5.0f, false);
-                // Stop when we hit ourselves
+                // Skip this ray when we hit ourselves
                 if (hit.transform.root == transform)
                 {
-                    return;
+                    continue;
                 }
 
                 //Get entity that was hit
@@ -1030,7 +1032,8 @@ public class PlayerController : NetworkBehaviour, IHealth
     {
         if (IsOwner)
         {
-            if (before>after)
+            // Die sets the death overlay instead
+            if (before>after && after > 0)
             {
                 StartCoroutine("HurtFlash");
             }

@@ -16,7 +16,7 @@ namespace Unity.Mathematics
     {
         private Quaternion value;
         public static readonly quaternion identity = new quaternion { value = Quaternion.identity };
-        public static quaternion LookRotation(float3 forward, float3 up) => new quaternion { value = Quaternion.LookRotation(forward, up) };
+        public static quaternion LookRotationSafe(float3 forward, float3 up) => new quaternion { value = Quaternion.LookRotation(forward, up) };
         public static implicit operator Quaternion(quaternion q) => q.value;
     }
 }

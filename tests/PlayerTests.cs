@@ -137,7 +137,7 @@ public class PlayerTests
     [Fact]
     public void ProjectileWeaponSpawnsAProjectileThatDamagesTheTarget()
     {
-        Do("WeaponSwap2", "wait 0.5", "Fire 1", "wait 0.5");
+        Do("WeaponSwap2", "Look 0 -1", "wait 0.02", "Look 0 0", "wait 0.5", "Fire 1", "wait 0.5");
         Assert.Equal(15, Target.health.Value);
         Assert.True(Printed("sound launcher_shot"));
     }
@@ -189,6 +189,9 @@ public class PlayerTests
         Assert.True(Crosshair < unscoped);
         Do("Fire 1", "wait 0.04", "Fire 0", "wait 0.1");
         Assert.True(Local.cameraHolder.forward.y > 0.01f);
+        Weapon(0).baseSpread = 0;
+        Do("wait 2");
+        Assert.Equal(0, Crosshair);
     }
 
     [Fact]
@@ -205,11 +208,12 @@ public class PlayerTests
     [Fact]
     public void FiringAnEmptyMagazineReloadsInsteadOfShooting()
     {
-        Do("WeaponSwap4");
         Weapon(0).curMagazineCount = 0;
-        Do("Fire 1", "wait 0.04", "Fire 0");
+        Do("Fire 1", "wait 0.3", "Fire 0");
+        Assert.Equal(0, Weapon(0).curMagazineCount);
+        Do("WeaponSwap4", "wait 0.2", "Fire 1", "wait 0.04", "Fire 0");
         Assert.Equal(30, Weapon(0).curMagazineCount);
-        Assert.Equal(29, Local.ammo[WeaponType.Rifle]);
+        Assert.Equal(30, Local.ammo[WeaponType.Rifle]);
         Assert.Equal(20, Target.health.Value);
     }
 
