@@ -571,7 +571,7 @@ public class PlayerController : NetworkBehaviour, IHealth
         anim.SetTrigger("Reload");
 
         //Max amount to reload
-        int missingRounds = (int)(curGun.magazineCount - curGun.curMagazineCount);
+        int missingRounds = curGun.magazineCount - curGun.curMagazineCount;
 
         // Do we have rounds to reload?
         if (missingRounds > 0)
@@ -585,7 +585,7 @@ public class PlayerController : NetworkBehaviour, IHealth
     // Logic that, handles gun firing
     private void StartFire()
     {
-        curGun.shotTimer = 1 / (curGun.fireRate);
+        curGun.shotTimer = 1 / curGun.fireRate;
         curGun.curMagazineCount--;
 
         if (curGun.curMagazineCount < 0 && !curGun.isMelee)
@@ -631,7 +631,7 @@ public class PlayerController : NetworkBehaviour, IHealth
             {
                 SpawnProjectileServerRPC(shootPoint.position, Quaternion.Euler(randomSpreadSphere * curSpread) * shootPoint.forward, GameManager.instance.allWeapons.IndexOf(curGun), NetworkManager.Singleton.LocalClientId);
             }
-            else if (Physics.Raycast(cameraHolder.transform.position, forward, out hit, curGun.range, (int)shootLayerMask))
+            else if (Physics.Raycast(cameraHolder.transform.position, forward, out hit, curGun.range, shootLayerMask))
             {
                 if (!impactSoundPlayed)
                 {
@@ -976,15 +976,13 @@ public class PlayerController : NetworkBehaviour, IHealth
     private void TakeDamageServerRPC(float damage, ulong originID, bool isPvp = true)
     {
         // We are taking damage, take damage on the server
-        PlayerController hitPlayer = this;
-
-        if (hitPlayer.health.Value <= 0)
+        if (health.Value <= 0)
         {
             return;
         }
 
-        hitPlayer.health.Value -= damage;
-        if(hitPlayer.health.Value <= 0)
+        health.Value -= damage;
+        if(health.Value <= 0)
         {
             if (isPvp)
             {
