@@ -274,16 +274,16 @@ public class PlayerController : NetworkBehaviour, IHealth
         // Camera Slide Movement
         if (slideInput && isGrounded)
         {
-            Vector3 tempV = cameraHolder.localPosition;
-            tempV.y = Mathf.MoveTowards(cameraHolder.localPosition.y, 1f, Time.deltaTime * 10);
-            cameraHolder.localPosition = tempV;
+            Vector3 cameraPosition = cameraHolder.localPosition;
+            cameraPosition.y = Mathf.MoveTowards(cameraHolder.localPosition.y, 1f, Time.deltaTime * 10);
+            cameraHolder.localPosition = cameraPosition;
         }
         // Not Sliding
         else
         {
-            Vector3 tempV2 = cameraHolder.localPosition;
-            tempV2.y = Mathf.MoveTowards(cameraHolder.localPosition.y, 1.8f, Time.deltaTime * 10);
-            cameraHolder.localPosition = tempV2;
+            Vector3 cameraPosition = cameraHolder.localPosition;
+            cameraPosition.y = Mathf.MoveTowards(cameraHolder.localPosition.y, 1.8f, Time.deltaTime * 10);
+            cameraHolder.localPosition = cameraPosition;
         }
 
         // Update the spread
@@ -299,8 +299,8 @@ public class PlayerController : NetworkBehaviour, IHealth
         // Update UI for crosshair
 
 
-        float settings = 5;
-        GameManager.instance.uiManager.crosshairController.SetCrosshairSpread(curSpread * settings);
+        float crosshairScale = 5;
+        GameManager.instance.uiManager.crosshairController.SetCrosshairSpread(curSpread * crosshairScale);
         curStamina = Mathf.MoveTowards(curStamina, maxStamina, staminaRegen * Time.deltaTime);
 
         if (isSliding && !slideEffect.isPlaying)
