@@ -586,15 +586,13 @@ public class PlayerController : NetworkBehaviour, IHealth
     private void StartFire()
     {
         curGun.shotTimer = 1 / curGun.fireRate;
-        curGun.curMagazineCount--;
 
-        if (curGun.curMagazineCount < 0 && !curGun.isMelee)
+        if (curGun.curMagazineCount <= 0 && !curGun.isMelee)
         {
-            // No round was fired
-            curGun.curMagazineCount++;
             Reload();
             return;
         }
+        curGun.curMagazineCount--;
 
         if (curGun.isMelee)
         {
